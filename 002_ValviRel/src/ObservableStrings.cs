@@ -1,0 +1,12 @@
+using System.Collections.ObjectModel;
+
+namespace ValviRel
+{
+    /// <summary>
+    /// Adds no members. It is ObservableCollection&lt;string&gt; under its own type name.
+    /// </summary>
+    public class ObservableStrings : ObservableCollection<string>
+    {
+
+    }
+}

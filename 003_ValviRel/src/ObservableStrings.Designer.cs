@@ -1,0 +1,4 @@
+namespace ValviRel {
+    internal class ObservableStrings {
+    }
+}
