@@ -5,7 +5,7 @@ namespace ValviRel
     /// <summary>
     /// Adds no members. It is ObservableCollection&lt;string&gt; under its own type name.
     /// </summary>
-    public class ObservableStrings : ObservableCollection<string>
+    public partial class ObservableStrings : ObservableCollection<string>
     {
 
     }

@@ -1,4 +1,4 @@
 namespace ValviRel {
-    internal class ObservableStrings {
+    partial class ObservableStrings {
     }
 }

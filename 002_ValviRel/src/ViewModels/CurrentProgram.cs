@@ -7,7 +7,7 @@ namespace ValviRel.ViewModels
     /// </summary>
     public class CurrentProgram:Program
     {
-        public ValviRel.Contracts.Models.Tuner Tuner
+        public Tuner Tuner
         {
             get;
             set;

@@ -164,7 +164,7 @@ namespace ValviRel.ViewModels
                 var client = new TvRockWebClient();
                 // Assumes the parser's concrete Channel and Program types, which carry the server
                 // Ids.
-                client.AddRecTask(((ValviRel.Parser.Channel)program.Channel).Id, ((Parser.Program)program).Id);
+                client.AddRecTask(((ValviRel.Parser.Channel)program.Channel).Id, ((Program)program).Id);
             }
             catch (System.Net.WebException) {
                 Views.Toast.MakeText("ネットワークエラー: 予約できませんでした。").Show(4000);

@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using ValviRel.Contracts.Services;
 using ValviRel.Views.Converters;
 
 namespace ValviRel.Views

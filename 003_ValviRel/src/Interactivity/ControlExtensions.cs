@@ -1,6 +1,7 @@
 using System.Windows.Interactivity;
 using System.Windows;
 using System.Collections.Generic;
+using TriggerBase = System.Windows.Interactivity.TriggerBase;
 
 namespace ValviRel.Interactivity
 {
