@@ -109,8 +109,7 @@ namespace ValviRel.ViewModels
                     using (var stream = new StreamReader(webClient.OpenRead(url),
                         Encoding.GetEncoding("Shift_JIS")))
                     {
-                        string str = webClient.DownloadString(url);
-                        return str;
+                        return stream.ReadToEnd();
                     }
                 }
             }

@@ -47,9 +47,42 @@ namespace ValviRel.ViewModels
             }
         }
 
+        /// <summary>
+        /// Takes over what a fresh parse of the same programme carries, apart from the title and
+        /// channel it was matched on; IsSelected stays, as it is the view's state.
+        /// </summary>
         public void Reload(Program program)
         {
-
+            if (Id != program.Id)
+            {
+                Id = program.Id;
+                RaisePropertyChanged("Id");
+            }
+            if (StartTime != program.StartTime)
+            {
+                StartTime = program.StartTime;
+                RaisePropertyChanged("StartTime");
+            }
+            if (EndTime != program.EndTime)
+            {
+                EndTime = program.EndTime;
+                RaisePropertyChanged("EndTime");
+            }
+            if (Description != program.Description)
+            {
+                Description = program.Description;
+                RaisePropertyChanged("Description");
+            }
+            if (IsFormer != program.IsFormer)
+            {
+                IsFormer = program.IsFormer;
+                RaisePropertyChanged("IsFormer");
+            }
+            if (Genre != program.Genre)
+            {
+                Genre = program.Genre;
+                RaisePropertyChanged("Genre");
+            }
         }
 
         /// <summary>

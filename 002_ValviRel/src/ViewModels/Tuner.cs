@@ -46,7 +46,7 @@ namespace ValviRel.ViewModels
                 var isRemoved = false;
                 foreach (var newProgram in newTuner.CurrentPrograms)
                 {
-                    if (newProgram.Title == program.Title && newProgram.Channel == program.Channel)
+                    if (newProgram.Title == program.Title && newProgram.Channel.Equals(program.Channel))
                     {
                         program.Reload(newProgram);
                         remainedPrograms.Remove(newProgram);

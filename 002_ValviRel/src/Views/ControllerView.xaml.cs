@@ -11,6 +11,7 @@ namespace ValviRel.Views
     /// <summary>
     /// ControllerView.xaml の相互作用ロジック
     /// </summary>
+    [Export(typeof(IWorkspace))]
     public partial class ControllerView : UserControl, IWorkspace
     {
         private DataGrid _dataGrid;
@@ -32,8 +33,25 @@ namespace ValviRel.Views
             }
         }
 
+        /// <summary>
+        /// Set by MEF and kept as DataContext, so the grid shows its Tuners.
+        /// </summary>
+        [Import(typeof(IControllerService))]
+        public IControllerService Controller
+        {
+            get
+            {
+                return DataContext as IControllerService;
+            }
+            set
+            {
+                DataContext = value;
+            }
+        }
+
         public void Update()
         {
+            Controller.Update();
         }
 
         private void 更新MenuItem_Click(object sender, RoutedEventArgs e)

@@ -143,6 +143,34 @@ namespace ValviRel.Views
             return (DataGridRow)grid.ItemContainerGenerator.ContainerFromItem(obj);
         }
 
+        /// <summary>
+        /// Set by MEF; the grid lists its VideoFiles.
+        /// </summary>
+        [Import(typeof(ILibraryService))]
+        public ILibraryService Library
+        {
+            get
+            {
+                return DataContext as ILibraryService;
+            }
+            set
+            {
+                DataContext = value;
+            }
+        }
+
+        /// <summary>
+        /// Plays the double-clicked file; with AutoListPlay the files recorded after it follow.
+        /// </summary>
+        private void 行_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            var file = ((DataGridRow)sender).Item as TsFile;
+            if (file != null)
+            {
+                ((ViewModels.Library)Library).Play(file);
+            }
+        }
+
         private void 再生MenuItem_Click(object sender, RoutedEventArgs e)
         {
             if (dataGrid.SelectedItems == null) return;

@@ -2,6 +2,9 @@ using System.Windows;
 using System.Linq;
 using System.Windows.Media;
 using System.Reflection;
+using System.Windows.Controls;
+using ValviRel.Properties;
+using ValviRel.ViewModels;
 
 namespace ValviRel.Views
 {
@@ -21,6 +24,25 @@ namespace ValviRel.Views
             colorListComboBox2.ItemsSource = itemSource;
             colorListComboBox3.ItemsSource = itemSource;
             colorListComboBox4.ItemsSource = itemSource;
+
+            // The library's own folder list: each change makes it watch and scan again.
+            targetFoldersDataGrid.ItemsSource = new ViewModelLocator().Library.TargetFolders2;
+
+            chooseColor(colorListComboBox, "LibraryGridRowColor1");
+            chooseColor(colorListComboBox2, "LibraryGridRowColor2");
+            chooseColor(colorListComboBox3, "RecTaskListGridRowColor1");
+            chooseColor(colorListComboBox4, "RecTaskListGridRowColor2");
+        }
+
+        /// <summary>
+        /// The chosen colour name becomes the brush of the named setting, which the grids bind to.
+        /// </summary>
+        private static void chooseColor(ComboBox comboBox, string settingName)
+        {
+            comboBox.SelectionChanged += (s, e) =>
+            {
+                Settings.Default[settingName] = (SolidColorBrush)new BrushConverter().ConvertFromString((string)comboBox.SelectedItem);
+            };
         }
     }
 }
