@@ -175,6 +175,11 @@ namespace ValviRel.Views
 
         public void Update()
         {
+            var guide = DataContext as ProgramGuide;
+            if (guide != null)
+            {
+                guide.UpdateAsync();
+            }
         }
 
         private void scroller_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
