@@ -479,13 +479,14 @@ namespace ValviRel.Parser
                     }
 
                     // In the later 12-hour page, times before 4 a.m. belong to the next morning,
-                    // e.g. 01:30 moves to the following day.
+                    // e.g. 01:30 moves to the following day, and so does an end before its start
+                    // (3:30～4:00).
                     if (!isFirstPart)
                     {
                         target.IsFormer = false;
                         if (target.StartTime.Hour < 4)
                             target.StartTime = target.StartTime.AddDays(1);
-                        if (target.EndTime.Hour < 4)
+                        if (target.EndTime < target.StartTime)
                             target.EndTime = target.EndTime.AddDays(1);
                     }
                     else
