@@ -52,5 +52,27 @@ namespace ValviRel.Tests
             Assert.False(tasks[1].IsEnabled);
             Assert.Equal("124", tasks[1].Id);
         }
+
+        [Fact]
+        public void 予約リスト_日付をまたぐ番組と重複の印と局のない行()
+        {
+            var page = ListPage(
+                Row("1", "○", "PT2-T1", "<font color=\"#f86878\">12月14日(月) 23:30～00:30</font>", "テレビ東西", "深夜の番組", "5"),
+                Row("2", "○", "PT2-T1", "12月15日(火) 9:30～10:00", "", "局のない行", "6"));
+
+            var task = Assert.Single(new RecTaskListParser().Parse(page));
+
+            Assert.Equal(new System.TimeSpan(1, 0, 0), task.Program.EndTime - task.Program.StartTime);
+            Assert.Equal(15, task.Program.EndTime.Day);
+            Assert.True(task.IsDuplicated);
+        }
+
+        [Fact]
+        public void 予約リスト_表のないページからは何も読まない()
+        {
+            var page = new MemoryStream(Encoding.GetEncoding("Shift_JIS").GetBytes("<html><body><p>エラー</p></body></html>"));
+
+            Assert.Empty(new RecTaskListParser().Parse(page));
+        }
     }
 }
