@@ -1,6 +1,6 @@
 // 録画サーバーの代役（stand-in）。本物の録画サーバーは手に入らないので、ValviRel の ProgramGuideParser,
 // RecTaskListParser, ControllerParser, TvRockWebClient, Controller が読み書きするページだけを、
-// それらが読む形の Shift_JIS の HTML で出す。チャンネル、今日の 4:00 からの一日分の番組、予約、チューナーを
+// それらが読む形の Shift_JIS の HTML で出す。チャンネル、今日の 4:00 からの八日分の番組、予約、チューナーを
 // メモリに持ち、予約の追加・削除やチューナーの操作で次に出すページが変わる。
 // 起動: dotnet run --project stubs/RecordingServer [-- プレフィックス]（既定 http://localhost:8969/nobody/）
 using System;
@@ -95,7 +95,7 @@ namespace RecordingServer
         }
 
         /// <summary>
-        /// 番組表の一日は 4:00 から翌 4:00。日が変わったら、その日の番組を作り直す。
+        /// 番組表の一日は 4:00 から翌 4:00。日が変わったら、その日から八日分の番組を作り直す。
         /// </summary>
         void makeProgrammes()
         {
@@ -110,12 +110,12 @@ namespace RecordingServer
             for (var c = 0; c < _channels.Count; c++)
             {
                 var start = day;
-                for (var n = c; start < day.AddDays(1); n++)
+                for (var n = c; start < day.AddDays(8); n++)
                 {
                     var end = start.AddMinutes(Lengths[n % Lengths.Length]);
-                    if (end > day.AddDays(1))
+                    if (end > day.AddDays(8))
                     {
-                        end = day.AddDays(1);
+                        end = day.AddDays(8);
                     }
                     var genre = n % Genres.Length;
                     _programmes.Add(new Programme
@@ -216,7 +216,7 @@ namespace RecordingServer
 
         /// <summary>
         /// body の一つ目の table に表示の状態、最後から二つ目の table に番組の行。
-        /// t があれば t 時から h 時間のうちに始まる番組、j が 0 から 11 ならそのジャンルの番組だけ。
+        /// t があれば t 時から h 時間のうちに始まる番組、なければ今日の番組。j が 0 から 11 ならそのジャンルの番組だけ。
         /// byBroadcasting なら、表示の状態の b の放送（4 は全て）の番組だけ。
         /// </summary>
         string guidePage(string title, NameValueCollection query, bool byBroadcasting)
@@ -232,6 +232,10 @@ namespace RecordingServer
             {
                 var from = _day.AddHours(hour);
                 programmes = programmes.Where(p => from <= p.StartTime && p.StartTime < from.AddHours(_states["h"]));
+            }
+            else
+            {
+                programmes = programmes.Where(p => p.StartTime < _day.AddDays(1));
             }
             if (byBroadcasting)
             {
