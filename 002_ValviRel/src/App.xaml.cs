@@ -86,9 +86,10 @@ namespace ValviRel {
             catch (CompositionException compositionException)
             {
                 MessageBox.Show(compositionException.ToString());
-                // Shutdown is only requested here; Compose still returns true, so OnStartup goes
-                // on to show MainWindow, which may be null.
+                // A failed composition returns false, so OnStartup shuts down instead of showing
+                // MainWindow.
                 Shutdown(1);
+                return false;
             }
 
             return true;

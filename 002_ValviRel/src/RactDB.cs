@@ -14,7 +14,8 @@ namespace ValviRel
     {
         string path;
         public static Dictionary<string, RactDB> _dbMap = new Dictionary<string, RactDB>();
-        List<Type> knownTypes = new List<Type>();
+        // The types deserialize knows are known here too, so values loaded from disk can be saved again.
+        List<Type> knownTypes = new List<Type> { typeof(int), typeof(string[]) };
         Dictionary<string, object> _dictionary;
         private RactDB(string path)
         {
@@ -84,20 +85,16 @@ namespace ValviRel
         {
             serialize();
         }
+        /// <summary>
+        /// A value that cannot be written throws to the caller; the file is closed either way.
+        /// </summary>
         public void serialize()
         {
-            // Only types added by PutObject in this session are known, so objects of other types
-            // loaded from disk fail to serialize and the save is silently dropped.
             DataContractSerializer serializer = new DataContractSerializer(typeof(Dictionary<string, object>), knownTypes);
 
-            try
+            using (XmlWriter xw = XmlWriter.Create(path, new XmlWriterSettings() { Indent = true }))
             {
-                XmlWriter xw = XmlWriter.Create(path, new XmlWriterSettings() { Indent = true });
                 serializer.WriteObject(xw, _dictionary);
-                xw.Close();
-            }
-            catch (SerializationException)
-            {
             }
         }
         /// <summary>

@@ -67,7 +67,8 @@ namespace ValviRel
             try
             {
                 var writer = System.Xml.XmlWriter.Create(sb);
-                serializer.WriteObject(writer, targetFolders);
+                // Written as the List the serializer expects, whatever sequence is passed.
+                serializer.WriteObject(writer, targetFolders.ToList());
                 // Closing flushes the writer. The builder stays empty until then.
                 writer.Close();
             }

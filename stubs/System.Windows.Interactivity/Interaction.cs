@@ -140,7 +140,17 @@ namespace System.Windows.Interactivity
     /// </summary>
     public class EventTrigger : TriggerBase
     {
-        public string EventName { get; set; }
+        /// <summary>
+        /// 依存関係プロパティなので、Clone した写しにも入る。
+        /// </summary>
+        public static readonly DependencyProperty EventNameProperty =
+            DependencyProperty.Register("EventName", typeof(string), typeof(EventTrigger), new PropertyMetadata(null));
+
+        public string EventName
+        {
+            get { return (string)GetValue(EventNameProperty); }
+            set { SetValue(EventNameProperty, value); }
+        }
 
         protected override void OnAttached()
         {

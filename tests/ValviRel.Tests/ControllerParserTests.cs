@@ -37,14 +37,16 @@ namespace ValviRel.Tests
         [Fact]
         public void コントローラー_二行目のセルからチューナーを読む()
         {
-            var page = Page(TunerCell("T1", "#ffffff") + TunerCell("T2", "#fed8c6") + TunerCell("S1", "#ce9886"), "<a href=\"cnt?bt=0\">停止</a>");
+            // 選んでいるチューナーはリンクにならない
+            var selected = "<td bgcolor=\"#ffffff\"><font>S2</font></td>";
+            var page = Page(TunerCell("T1", "#ffffff") + TunerCell("T2", "#fed8c6") + TunerCell("S1", "#ce9886") + selected, "<a href=\"cnt?bt=0\">停止</a>");
 
             var tuners = ((IEnumerable)Call("getTunerInfoList", page)).Cast<object>().ToList();
 
             Func<string, object[]> values = name => tuners.Select(t => t.GetType().GetProperty(name).GetValue(t)).ToArray();
-            Assert.Equal(new object[] { "cnt?s=T1", "cnt?s=T2", "cnt?s=S1" }, values("Id"));
-            Assert.Equal(new object[] { "T1", "T2", "S1" }, values("Number"));
-            Assert.Equal(new object[] { false, true, true }, values("IsPlayingOrRecording"));
+            Assert.Equal(new object[] { "cnt?s=T1", "cnt?s=T2", "cnt?s=S1", "cnt" }, values("Id"));
+            Assert.Equal(new object[] { "T1", "T2", "S1", "S2" }, values("Number"));
+            Assert.Equal(new object[] { false, true, true, false }, values("IsPlayingOrRecording"));
         }
 
         [Fact]
@@ -75,6 +77,8 @@ namespace ValviRel.Tests
 
             Assert.Null(Call("getSelectedTuner", page));
             Assert.Null(Call("parseTuner", page));
+            // 取れなかったページ
+            Assert.Null(Call("parseTuner", null));
         }
     }
 }

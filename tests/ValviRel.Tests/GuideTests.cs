@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using ValviRel.Models;
 using Xunit;
 
@@ -22,6 +24,27 @@ namespace ValviRel.Tests
                 var read = RactDB.deserialize(path);
 
                 Assert.Equal(new[] { "テレビ東西", "さくらテレビ" }, (string[])read["地上波チャンネル"]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void チャンネルの順番_書けない値は例外で知らせファイルを閉じる()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            try
+            {
+                var 自分を含む一覧 = new List<object>();
+                自分を含む一覧.Add(自分を含む一覧);
+
+                Assert.Throws<SerializationException>(() => RactDB.Open(path).PutObject("壊れた値", 自分を含む一覧).Save());
+
+                using (File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                }
             }
             finally
             {

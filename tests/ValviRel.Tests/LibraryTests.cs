@@ -27,6 +27,8 @@ namespace ValviRel.Tests
 
             Assert.Equal(new[] { @"D:\録画", "/rec" }, read.Select(f => f.Path));
             Assert.Equal(new[] { true, false }, read.Select(f => f.IncludeSubdirectories));
+            var withSubfolders = TargetFolderList.Deserialize(TargetFolderList.Serialize(folders.Where(f => f.IncludeSubdirectories)));
+            Assert.Equal(new[] { @"D:\録画" }, withSubfolders.Select(f => f.Path));
         }
 
         [Fact]
@@ -97,8 +99,10 @@ namespace ValviRel.Tests
             present.IncludeSubdirectories = true;
             folders.Remove(added);
             added.IncludeSubdirectories = true;
+            folders.Clear();
+            present.Path = "/c";
 
-            Assert.Equal(new[] { "add /a", "add /b", "add /a", "remove /b" }, log);
+            Assert.Equal(new[] { "add /a", "add /b", "add /a", "remove /b", "remove /a" }, log);
         }
     }
 }

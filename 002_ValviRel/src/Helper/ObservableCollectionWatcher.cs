@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 
@@ -8,7 +9,8 @@ namespace ValviRel.Helper
 {
     /// <summary>
     /// Calls addAction for each item present at watch time, each item added later, and again
-    /// whenever any of those items raises PropertyChanged; removeAction runs for removed items.
+    /// whenever any of those items raises PropertyChanged; removeAction runs for removed items,
+    /// and for every item when the collection is cleared.
     /// </summary>
     public class ObservableCollectionWatcher<T> where T : INotifyPropertyChanged
     {
@@ -26,16 +28,25 @@ namespace ValviRel.Helper
                     {
                         addAction(target);
                     });
+                // One handler per item, so an item held twice in the collection is watched once.
+                if (_handlerDictionary.ContainsKey(target))
+                    target.PropertyChanged -= _handlerDictionary[target];
                 target.PropertyChanged += handler;
-                // One handler per item key, so an item held twice in the collection keeps only the
-                // last handler here and the earlier one stays subscribed.
                 _handlerDictionary[target] = handler;
                 addAction(target);
             }
-            // A Reset (Clear) carries no OldItems, so cleared items keep their handlers and get no
-            // removeAction.
             targetCollection.CollectionChanged += (s, e) =>
                 {
+                    // A Reset (Clear) carries no OldItems, so every watched item is let go here.
+                    if (e.Action == NotifyCollectionChangedAction.Reset)
+                    {
+                        foreach (var pair in _handlerDictionary.ToArray())
+                        {
+                            pair.Key.PropertyChanged -= pair.Value;
+                            _handlerDictionary.Remove(pair.Key);
+                            removeAction(pair.Key);
+                        }
+                    }
                     // On Replace both OldItems and NewItems are set, so the old item is detached
                     // before the new one is attached.
                     if (e.OldItems != null)
@@ -45,10 +56,9 @@ namespace ValviRel.Helper
                             if (_handlerDictionary.ContainsKey(target))
                             {
                                 target.PropertyChanged -= _handlerDictionary[target];
+                                _handlerDictionary.Remove(target);
                             }
-                            // removeAction runs even for items that were never tracked; the
-                            // dictionary entry is not removed, so it keeps a reference to the
-                            // item.
+                            // removeAction runs even for items that were never tracked.
                             removeAction(target);
                         }
                     }
@@ -62,6 +72,8 @@ namespace ValviRel.Helper
                                 {
                                     addAction(item);
                                 });
+                            if (_handlerDictionary.ContainsKey(item))
+                                item.PropertyChanged -= _handlerDictionary[item];
                             item.PropertyChanged += handler;
                             _handlerDictionary[item] = handler;
                             addAction(item);

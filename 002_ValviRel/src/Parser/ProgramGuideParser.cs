@@ -344,12 +344,12 @@ namespace ValviRel.Parser
                     {
                         channelName = ltds[1].InnerText;
                         string title = escape(ltds[2].InnerText);
-                        // Reservation rows flag duplicates with a trailing marker; three
-                        // characters are cut off, so the suffix must be exactly that long.
+                        // Reservation rows flag duplicates with a trailing marker; it is cut off
+                        // with the space before it.
                         bool isDuplicated = title.EndsWith("重複");
                         if (isDuplicated)
                         {
-                            title = title.Substring(0, title.Length - 3);
+                            title = title.Substring(0, title.Length - 2).TrimEnd();
                         }
 
                         program = new Program()

@@ -76,8 +76,8 @@ namespace ValviRel.Parsers
                 {
                     HtmlNode[] cells = row.Elements("td").ToArray();
 
-                    // Rows with an empty channel cell are skipped.
-                    if (cells.Length > 9 && !string.IsNullOrEmpty(cells[9].InnerText.Trim()))
+                    // Rows without a title cell or with an empty channel cell are skipped.
+                    if (cells.Length > 10 && !string.IsNullOrEmpty(cells[9].InnerText.Trim()))
                     {
                         Program program = new Program()
                         {

@@ -33,7 +33,8 @@ namespace ValviRel.ViewModels
 
         /// <summary>
         /// This is a lazy iterator, so every page is downloaded only as the caller enumerates.
-        /// Nothing is yielded when the first page cannot be fetched.
+        /// Nothing is yielded when the first or second page cannot be fetched or read, and a tuner
+        /// whose page cannot be is left out.
         /// </summary>
         public IEnumerable<Tuner> Parse()
         {
@@ -49,6 +50,10 @@ namespace ValviRel.ViewModels
             // tuners.
             var str1 = this.getControllerPage("cnt?d=0.5");
             var mainTuner = this.parseTuner(str1);
+            if (mainTuner == null)
+            {
+                yield break;
+            }
 
             // Maps channel name to channel ID. When the same channel name appears twice, the later
             // ID wins.
@@ -69,6 +74,10 @@ namespace ValviRel.ViewModels
                 
                 // Each tuner link's href is appended to the base URL to fetch that tuner's page.
                 var parsedTuner = this.parseTuner(this.getControllerPage(innerTuner.Id));
+                if (parsedTuner == null)
+                {
+                    continue;
+                }
                 // A tuner counts as playing only when its cell is highlighted and its own page
                 // does not report recording, so the two flags never both hold.
                 tuner.IsPlaying = innerTuner.IsPlayingOrRecording && !parsedTuner.IsRecording;
@@ -207,7 +216,8 @@ namespace ValviRel.ViewModels
 
                 yield return new InnerTuner
                 {
-                    Id = tunerLink.GetAttributeValue("href", ""),
+                    // The selected tuner has no link; its page is the controller page itself.
+                    Id = tunerLink != null ? tunerLink.GetAttributeValue("href", "") : "cnt",
                     Number = font.InnerText,
                     IsPlayingOrRecording = td.GetAttributeValue("bgcolor", "") == "#fed8c6"
                                         || td.GetAttributeValue("bgcolor","") == "#ce9886"
@@ -218,6 +228,10 @@ namespace ValviRel.ViewModels
         private Tuner parseTuner(string htmlStr)
         {
             #region preamble, check if valid
+            if (null == htmlStr)
+            {
+                return null;
+            }
             HtmlDocument html = new HtmlDocument();
             html.LoadHtml(htmlStr);
             var htmlNode = html.DocumentNode.Element("html");

@@ -147,10 +147,14 @@ namespace ValviRel.ViewModels
                     (oldFile, newFile) => { /* Nothing */ },
                     null
                     );
-                // Map entries are added or replaced here but never removed.
-                foreach (var file in TsFiles.OfType<TsFile>())
+                // Map entries are added or replaced here but never removed. Watcher threads read
+                // the map, so it is written under its lock.
+                lock (_tsFileMap)
                 {
-                    _tsFileMap[file.FullName] = (file);
+                    foreach (var file in TsFiles.OfType<TsFile>())
+                    {
+                        _tsFileMap[file.FullName] = (file);
+                    }
                 }
 
             }));
@@ -210,11 +214,12 @@ namespace ValviRel.ViewModels
             }
             catch (System.IO.IOException)
             {
-                Views.Toast.MakeText("プレイリスト用のファイルを作成できません");
+                Views.Toast.MakeText("プレイリスト用のファイルを作成できません").Show(4000);
             }
         }
 
         Process _process;
+        readonly object _processLock = new object();
 
         List<string> _autoList;
 
@@ -232,14 +237,18 @@ namespace ValviRel.ViewModels
                 // window.
                 Task.Factory.StartNew(() =>
                     {
-                        // When reusing, the previous player is asked to close and given up to 2
-                        // seconds before the next one starts.
-                        if (!onNewWindow && _process != null && !_process.HasExited)
+                        // One play at a time, so two quick plays cannot both start a player.
+                        lock (_processLock)
                         {
-                            _process.CloseMainWindow();
-                            _process.WaitForExit(2000);
+                            // When reusing, the previous player is asked to close and given up to 2
+                            // seconds before the next one starts.
+                            if (!onNewWindow && _process != null && !_process.HasExited)
+                            {
+                                _process.CloseMainWindow();
+                                _process.WaitForExit(2000);
+                            }
+                            _process = Process.Start(processStartInfo);
                         }
-                        _process = Process.Start(processStartInfo);
                     });
             }
         }
@@ -266,11 +275,21 @@ namespace ValviRel.ViewModels
 
         /// <summary>
         /// Lazy enumeration of files ending in ".ts" (case-sensitive), recursing into subfolders
-        /// when includeSubs is set.
+        /// when includeSubs is set. A folder that may not be read is skipped.
         /// </summary>
         public System.Collections.Generic.IEnumerable<TsFile> EnumerateSubDirFiles(string dirPath, bool includeSubs)
         {
-            foreach (var file in new DirectoryInfo(dirPath).EnumerateFiles())
+            FileInfo[] files;
+            try
+            {
+                files = new DirectoryInfo(dirPath).GetFiles();
+            }
+            catch (UnauthorizedAccessException)
+            {
+                System.Console.WriteLine("Catch unauthorized access to a folder");
+                yield break;
+            }
+            foreach (var file in files)
             {
                 string filePath = null;
                 try
@@ -315,11 +334,15 @@ namespace ValviRel.ViewModels
         {
             // A content change to a known file only refreshes its size; any other event triggers a
             // full reload.
+            TsFile file = null;
+            lock (_tsFileMap)
+            {
+                _tsFileMap.TryGetValue(e.FullPath, out file);
+            }
             if (e.ChangeType == WatcherChangeTypes.Changed)
             {
-                if (_tsFileMap.ContainsKey(e.FullPath))
+                if (file != null)
                 {
-                    var file = _tsFileMap[e.FullPath];
                     file.Update();
                 }
                 else

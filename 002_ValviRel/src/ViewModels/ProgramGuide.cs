@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Timers;
 using System.Windows;
 using System.Windows.Threading;
@@ -23,6 +24,10 @@ namespace ValviRel.ViewModels
         private Dispatcher _handlerDispatcher;
         private int _selectedDay;
         private Broadcasting _broadcasting;
+        /// <summary>
+        /// The latest parse. An earlier one, for another day or group, no longer reports.
+        /// </summary>
+        private BackgroundWorker _worker;
 
         public void SetBS() { SetBroadcasting(Broadcasting.BS); }
         public void SetCS() { SetBroadcasting(Broadcasting.CS); }
@@ -125,6 +130,7 @@ namespace ValviRel.ViewModels
             RaisePropertyChanged("Channels");
 
             var bw = new BackgroundWorker();
+            _worker = bw;
             bw.WorkerReportsProgress = true;
             bw.DoWork += (sender, e) =>
             {
@@ -138,6 +144,8 @@ namespace ValviRel.ViewModels
             };
             bw.RunWorkerCompleted += (sender, e) =>
             {
+                if (e.Error != null)
+                    Views.Toast.MakeText(e.Error.Message).Show(4000);
                 // Only today's guide writes the order back, and an empty group never replaces a
                 // saved list.
                 if (_selectedDay == 0)
@@ -158,11 +166,17 @@ namespace ValviRel.ViewModels
                             RactDB.Open("channels.xml").PutObject("CSチャンネル", csNames);
                     }
 
-                    RactDB.Open("channels.xml").Save();
+                    try {
+                        RactDB.Open("channels.xml").Save();
+                    } catch (SerializationException ex) {
+                        Views.Toast.MakeText(ex.Message).Show(4000);
+                    }
                 }
             };
             bw.ProgressChanged += (sender, e) =>
             {
+                if (bw != _worker)
+                    return;
                 var _newChannels = (List<Parser.Channel>)e.UserState;
 
                 // Channels is set earlier in Update, so this branch only runs if it has been
@@ -231,6 +245,7 @@ namespace ValviRel.ViewModels
         public void UpdateAsync()
         {
             var bw = new BackgroundWorker();
+            _worker = bw;
             bw.WorkerReportsProgress = true;
             bw.DoWork += (sender, e) =>
             {
@@ -240,10 +255,14 @@ namespace ValviRel.ViewModels
             };
             bw.RunWorkerCompleted += (sender, e) =>
             {
+                if (e.Error != null)
+                    Views.Toast.MakeText(e.Error.Message).Show(4000);
                 return;
             };
             bw.ProgressChanged += (sender, e) =>
             {
+                if (bw != _worker)
+                    return;
                 var newChannels = (List<Channel>)e.UserState;
                 // Merges a full parse into the existing channels; matched channels are reloaded in
                 // place rather than replaced.

@@ -123,8 +123,8 @@ namespace ValviRel.ViewModels
         }
 
         /// <summary>
-        /// Fetches the list off the UI thread; a network error only shows a toast, and finished
-        /// runs whether or not the fetch succeeded.
+        /// Fetches the list off the UI thread; an error shows a toast and the next check is an hour
+        /// away, and finished runs whether or not the fetch succeeded.
         /// </summary>
         public void UpdateAsync(Action finished = null)
         {
@@ -137,8 +137,10 @@ namespace ValviRel.ViewModels
                     using (var stream = wc.OpenRead(url))
                         Update(stream);
                 }
-                catch (System.Net.WebException ex) {
+                catch (Exception ex) {
                     Views.Toast.MakeText(ex.Message).Show(4000);
+                    _timer.Interval = TimeSpan.FromHours(1.0).TotalMilliseconds;
+                    _timer.Start();
                 }
             }).ContinueWith(task =>
             {

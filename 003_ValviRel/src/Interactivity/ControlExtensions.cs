@@ -2,11 +2,12 @@ using System.Windows.Interactivity;
 using System.Windows;
 using System.Collections.Generic;
 using TriggerBase = System.Windows.Interactivity.TriggerBase;
+using TriggerAction = System.Windows.Interactivity.TriggerAction;
 
 namespace ValviRel.Interactivity
 {
     /// <summary>
-    /// Attached "Triggers" property that lets a style supply interaction triggers, which are moved
+    /// Attached "Triggers" property that lets a style supply interaction triggers, which are copied
     /// onto the element's Interaction.Triggers when the value is set.
     /// </summary>
     public class ControlExtensions
@@ -30,14 +31,15 @@ namespace ValviRel.Interactivity
             var newCollection = e.NewValue as StyleTriggerCollection;
             if (newCollection != null)
             {
-                // Each trigger is taken out of the style's collection before being added, so it is
-                // attached to only one collection at a time; the collection is left empty
-                // afterwards.
+                // Each element gets its own copy of every trigger and its actions, so the style's
+                // collection stays whole for the next element that uses the style.
                 List<TriggerBase> triggersToTransfer = new List<TriggerBase>();
-                while (newCollection.Count > 0)
+                foreach (var trigger in newCollection)
                 {
-                    triggersToTransfer.Add(newCollection[0]);
-                    newCollection.RemoveAt(0);
+                    var copy = (TriggerBase)trigger.Clone();
+                    foreach (var action in trigger.Actions)
+                        copy.Actions.Add((TriggerAction)action.Clone());
+                    triggersToTransfer.Add(copy);
                 }
                 var interactionTriggers = Interaction.GetTriggers(d);
                 foreach (var trigger in triggersToTransfer)

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interactivity;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 namespace ValviRel.Interactivity{
     public class MethodToCommandExtension : MarkupExtension{
         /// <summary>
@@ -21,17 +22,17 @@ namespace ValviRel.Interactivity{
          /// Parameter changes are ignored.
          /// </summary>
          private static void MethodToCommand_ParameterChanged(DependencyObject arg1, DependencyPropertyChangedEventArgs arg2){
-             if(_dictionary.ContainsKey(arg1))
+             MethodCommand m;
+             if(_dictionary.TryGetValue(arg1, out m))
              {
-                 MethodCommand m = _dictionary[arg1];
                  m.UpdateExecuteChanged();
              }
         }
          /// <summary>
-         /// Keyed by the element that received the command; Add throws if the same element is given
-         /// a second command through this extension.
+         /// Keyed weakly by the element that received the command, so a closed view is not kept
+         /// alive; Add throws if the same element is given a second command through this extension.
          /// </summary>
-         public static Dictionary<DependencyObject, MethodCommand> _dictionary = new Dictionary<DependencyObject, MethodCommand>();
+         public static ConditionalWeakTable<DependencyObject, MethodCommand> _dictionary = new ConditionalWeakTable<DependencyObject, MethodCommand>();
          
         public string ElementName
         {
@@ -79,7 +80,6 @@ namespace ValviRel.Interactivity{
             MethodCommand m= new MethodCommand(targetObject, this.Execute, this.CanExecute);
 
             _dictionary.Add(targetObject, m);
-            Console.WriteLine("diciontary.count = " + _dictionary.Count);
             return m;
         }
         
@@ -177,7 +177,11 @@ namespace ValviRel.Interactivity{
                 object target = _bindingTarget.GetValue(MethodToCommand.TargetProperty);
                 object para = _bindingTarget.GetValue(MethodToCommand.ParameterProperty);
         
-                // A null Target makes this throw rather than disable the command.
+                // A null Target, e.g. before its binding resolves, disables the command.
+                if(target == null)
+                {
+                    return false;
+                }
                 object r = EventToMethod.InvokeMethod(target, _canExecuteMethodName,para);
                 if(r is bool)
                 {
@@ -197,7 +201,7 @@ namespace ValviRel.Interactivity{
     {
 
         /// <summary>
-        /// Static event, so every handler sees Parameter changes on every element.
+        /// Static event, so every handler sees Parameter and Target changes on every element.
         /// </summary>
         public static event Action<DependencyObject, DependencyPropertyChangedEventArgs> ParameterChanged;
 
@@ -234,7 +238,14 @@ namespace ValviRel.Interactivity{
         /// </summary >
         public static readonly DependencyProperty TargetProperty =
             DependencyProperty.RegisterAttached("Target", typeof(object), typeof(MethodToCommand),
-                 new UIPropertyMetadata(null));
+                 new UIPropertyMetadata(null, (s, e) =>
+                 {
+                     // A command disabled while Target was null asks CanExecute again.
+                     if(ParameterChanged!=null)
+                     {
+                         ParameterChanged(s, e);
+                     }
+                 }));
         public static object GetTarget(DependencyObject obj)
         {
             return (object)obj.GetValue(TargetProperty);

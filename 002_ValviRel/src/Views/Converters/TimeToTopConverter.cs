@@ -31,7 +31,7 @@ namespace ValviRel.Views.Converters
                     return diff2.TotalHours * (double)values[0];
                 }
 
-                return (start - start.Date).TotalHours * Settings.Default.ProgramGuideHourLength;
+                return (start - start.Date).TotalHours * (double)values[0];
             }
 
             // Returned when the inputs are missing or of another type.
