@@ -72,7 +72,7 @@ namespace ValviRel.DataGridExtensions
                 {
                     var displayIndex = column.DisplayIndex;
                     var width = column.Width;
-                    var visibility = (Visibility)column.Visibility;
+                    var visibility = column.Visibility;
                     // Columns without ColumnName are stored with a null Name and skipped on
                     // restore.
                     var name = (string)column.GetValue(DataGridState.ColumnNameProperty);
@@ -179,9 +179,9 @@ namespace ValviRel.DataGridExtensions
             // order, e.g. a column saved in slot 2 is moved to position 2.
             for (var i = 0; i < columnsState.DisplayIndexColumnNames.Length; i++)
             {
-                var tag1 = columnsState.DisplayIndexColumnNames[i];
+                var savedColumn = columnsState.DisplayIndexColumnNames[i];
 
-                if (tag1.Name == null || !nameColumnDictionary.ContainsKey(tag1.Name))
+                if (savedColumn.Name == null || !nameColumnDictionary.ContainsKey(savedColumn.Name))
                 {
                     continue;
                 }
@@ -189,10 +189,10 @@ namespace ValviRel.DataGridExtensions
                 // One column whose values are rejected does not stop the rest from being restored.
                 try
                 {
-                    nameColumnDictionary[tag1.Name].SortDirection = tag1.SortDirection;
-                    nameColumnDictionary[tag1.Name].Width = new DataGridLength(tag1.Value, tag1.UnitType);
-                    nameColumnDictionary[tag1.Name].DisplayIndex = i;
-                    nameColumnDictionary[tag1.Name].Visibility = tag1.Visibility;
+                    nameColumnDictionary[savedColumn.Name].SortDirection = savedColumn.SortDirection;
+                    nameColumnDictionary[savedColumn.Name].Width = new DataGridLength(savedColumn.Value, savedColumn.UnitType);
+                    nameColumnDictionary[savedColumn.Name].DisplayIndex = i;
+                    nameColumnDictionary[savedColumn.Name].Visibility = savedColumn.Visibility;
                 }
                 catch
                 {

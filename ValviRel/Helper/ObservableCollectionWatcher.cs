@@ -23,8 +23,7 @@ namespace ValviRel.Helper
             }
             foreach (var target in targetCollection)
             {
-                PropertyChangedEventHandler handler = null;
-                handler = new PropertyChangedEventHandler((s, e) =>
+                var handler = new PropertyChangedEventHandler((s, e) =>
                     {
                         addAction(target);
                     });
@@ -67,8 +66,7 @@ namespace ValviRel.Helper
                     {
                         foreach (var item in e.NewItems.OfType<T>())
                         {
-                            PropertyChangedEventHandler handler = null;
-                            handler = new PropertyChangedEventHandler((ss, ee) =>
+                            var handler = new PropertyChangedEventHandler((ss, ee) =>
                                 {
                                     addAction(item);
                                 });

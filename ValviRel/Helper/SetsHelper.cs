@@ -15,34 +15,34 @@ namespace ValviRel.Helper
         /// </summary>
         public static void TakeDifference<T>(this ObservableCollection<T> target, IEnumerable<T> source, Action<T, T> reload, Func<T, int> getHashCode = null)
         {
-            Dictionary<int, T> dic1 = new Dictionary<int, T>();
-            Dictionary<int, T> dic2 = new Dictionary<int, T>();
+            Dictionary<int, T> targetByKey = new Dictionary<int, T>();
+            Dictionary<int, T> sourceByKey = new Dictionary<int, T>();
             if (getHashCode == null) getHashCode = t => t.GetHashCode();
 
             foreach (var item in target)
             {
                 // Add throws if two target items share a key; the source side keeps the last item
                 // per key instead.
-                dic1.Add(getHashCode(item), item);
+                targetByKey.Add(getHashCode(item), item);
             }
 
             foreach (var item in source)
             {
-                dic2[getHashCode(item)] = item;
+                sourceByKey[getHashCode(item)] = item;
             }
             foreach (var item in target.ToArray())
             {
-                if (!dic2.ContainsKey(getHashCode(item)))
+                if (!sourceByKey.ContainsKey(getHashCode(item)))
                     target.Remove(item);
             }
 
             foreach (var item in source)
             {
                 // A source item whose key repeats is reloaded or added once per occurrence, since
-                // dic1 is not updated by Add.
-                if (dic1.ContainsKey(getHashCode(item)))
+                // targetByKey is not updated by Add.
+                if (targetByKey.ContainsKey(getHashCode(item)))
                 {
-                    reload(dic1[getHashCode(item)], item);
+                    reload(targetByKey[getHashCode(item)], item);
                 }
                 else
                 {
