@@ -25,7 +25,7 @@ namespace ValviRel.Parser
         private Broadcasting broadcasting;
         private class TvRockWebInnerStates
         {
-            internal string genereateQuery()
+            internal string generateQuery()
             {
                 // Query string rebuilt from the captured page state; parameter letters follow the
                 // server's URL scheme.
@@ -106,7 +106,7 @@ namespace ValviRel.Parser
 
                         // Each broadcasting check overwrites the last, so if several are unlinked
                         // the later index wins.
-                        if (!isDescendantOfAnchor(stateList[5])) states.BroadcastingMode = 4;
+                        if (!isDescendantOfAnchor(stateList[5])) states.BroadcastingMode = (int)Broadcasting.ALL;
                         if (!isDescendantOfAnchor(stateList[6]))
                         {
                             states.BroadcastingMode = (int)Broadcasting.Ground;
@@ -125,13 +125,13 @@ namespace ValviRel.Parser
                     HtmlNode timeSpanTable = elements[3];
                     // Hour span choices in page order; the unlinked entry picks the span,
                     // otherwise it stays 0.
-                    int[] x = new int[] { 3, 4, 6, 8, 12, 24 };
+                    int[] hourSpans = new int[] { 3, 4, 6, 8, 12, 24 };
                     stateList = timeSpanTable.Descendants("small").ToList();
                     if (stateList.Count >= 6)
                         for (int i = 0; i < 6; i++)
                         {
                             if (!isDescendantOfAnchor(stateList[i]))
-                                states.HourSpan = x[i];
+                                states.HourSpan = hourSpans[i];
                         }
                     return states;
 
@@ -150,13 +150,13 @@ namespace ValviRel.Parser
             {
                 // Requesting the page with these arguments puts the server's display back; the
                 // response body is discarded.
-                string ext = states.genereateQuery();
+                string ext = states.generateQuery();
 
                 string url = Settings.Default.TvRockProgramsUrl + "now?j=12&" + ext;
 
                 using (WebClient wc = new WebClient())
                 {
-                    string text = wc.DownloadString(url);
+                    wc.DownloadString(url);
                 }
             }
             catch (WebException)
@@ -312,7 +312,7 @@ namespace ValviRel.Parser
                     Program program = null;
                     RecTask recTask = null;
                     string channelName = null;
-                    string bcId = null; // ID of channel
+                    string channelId = null;
 
                     // A single cell is one program layout with nested cells; five or more cells
                     // are a reservation row; other rows are ignored.
@@ -321,24 +321,24 @@ namespace ValviRel.Parser
                         HtmlNode ltd = ltds.FirstOrDefault();
                         program = new Program();
 
-                        List<HtmlNode> ltables = ltd.Elements("td").ToList();
+                        List<HtmlNode> innerCells = ltd.Elements("td").ToList();
                         List<HtmlNode> stimes = ltd.Elements("small").ToList();
                         foreach (var stime in stimes)
                         {
                             setTime(stime.InnerText, program, isBefore);
 
                         }
-                        program.Title = escape(ltables[1].InnerText);
-                        channelName = ltables[0].InnerText.Trim();
-                        HtmlNode a = ltables[2].Descendants("a").FirstOrDefault();
+                        program.Title = escape(innerCells[1].InnerText);
+                        channelName = innerCells[0].InnerText.Trim();
+                        HtmlNode a = innerCells[2].Descendants("a").FirstOrDefault();
                         if (a != null)
                         {
                             var url = a.GetAttributeValue("href", "");
-                            bcId = getArgument(url, "c");
+                            channelId = getArgument(url, "c");
                             program.Id = getArgument(url, "e");
 
                         }
-                        program.Description = escape(ltables[3].InnerText);
+                        program.Description = escape(innerCells[3].InnerText);
                     }
                     else if (ltds.Count > 4)
                     {
@@ -373,7 +373,7 @@ namespace ValviRel.Parser
                         if (aboutRec != null)
                         {
                             var url = aboutRec.GetAttributeValue("href", "");
-                            bcId = getArgument(url, "c");
+                            channelId = getArgument(url, "c");
                             program.Id = getArgument(url, "e");
                         }
 
@@ -388,20 +388,19 @@ namespace ValviRel.Parser
                             channel = _channelDictionary[channelName];
                             // A channel first seen without a link gets its Id filled in by a later
                             // row that has one.
-                            if (channel.Id == null && bcId != null)
+                            if (channel.Id == null && channelId != null)
                             {
-                                channel.Id = bcId;
+                                channel.Id = channelId;
                             }
                         }
                         else
                         {
-                            var x = _channelDictionary[channelName] = new Channel(channelName);
-                            x.Type = type;
-                            if(bcId!=null)
+                            channel = _channelDictionary[channelName] = new Channel(channelName);
+                            channel.Type = type;
+                            if(channelId!=null)
                             {
-                                x.Id = bcId;
+                                channel.Id = channelId;
                             }
-                            channel = x;
                         }
                         program.Channel = channel;
 
@@ -428,9 +427,9 @@ namespace ValviRel.Parser
         /// </summary>
         public string getArgument(string query, string argName)
         {
-            foreach (var splitChar in query.Split('?', '&'))
+            foreach (var parameter in query.Split('?', '&'))
             {
-                string[] pair = splitChar.Split('=');
+                string[] pair = parameter.Split('=');
                 if (pair.Length == 2 && pair[0] == argName)
                     return pair[1];
 
@@ -462,11 +461,11 @@ namespace ValviRel.Parser
         /// </summary>
         private void setTime(string timeString, Program target, bool isFirstPart)
         {
-            var x = timeString.Split('～');
-            if (x.Length == 2)
+            var times = timeString.Split('～');
+            if (times.Length == 2)
             {
-                target.StartTime = DateTime.Parse(x[0]).AddDays(_day);
-                target.EndTime = DateTime.Parse(x[1]).AddDays(_day);
+                target.StartTime = DateTime.Parse(times[0]).AddDays(_day);
+                target.EndTime = DateTime.Parse(times[1]).AddDays(_day);
 
                 {
                     var now = DateTime.Now;

@@ -40,7 +40,7 @@ namespace ValviRel.ViewModels
             // Iterates over a copy because tuners are removed inside the loop.
             foreach (var tuner in Tuners.ToArray())
             {
-                bool isRemoved = false;
+                bool isFound = false;
                 foreach (var newTuner in tuners)
                 {
                     if (newTuner.Id == tuner.Id)
@@ -49,10 +49,10 @@ namespace ValviRel.ViewModels
 
                         remainedTuners.Remove(newTuner);
 
-                        isRemoved = true;
+                        isFound = true;
                     }
                 }
-                if (!isRemoved)
+                if (!isFound)
                     Tuners.Remove(tuner);
             }
 
@@ -141,8 +141,8 @@ namespace ValviRel.ViewModels
             {
                 using (WebClient client = new WebClient())
                 {
-                    string formerUri = Properties.Settings.Default.TvRockProgramsUrl + channelId;
-                    client.DownloadString(formerUri);
+                    string channelUri = Properties.Settings.Default.TvRockProgramsUrl + channelId;
+                    client.DownloadString(channelUri);
                 }
             }
             catch (WebException web)

@@ -17,7 +17,7 @@ namespace ValviRel.ViewModels
     {
         private class InnerController
         {
-            List<InnerTuner> Tunners { get; set; }
+            List<InnerTuner> Tuners { get; set; }
             InnerTuner SelectedTuner { get; set; }
         }
 
@@ -38,18 +38,18 @@ namespace ValviRel.ViewModels
         /// </summary>
         public IEnumerable<Tuner> Parse()
         {
-            var str0 = this.getControllerPage("cnt");
-            if (str0 == null)
+            var controllerPage = this.getControllerPage("cnt");
+            if (controllerPage == null)
             {
                 yield break;
             }
 
-            this.getSelectedTuner(str0);
+            this.getSelectedTuner(controllerPage);
 
             // The "cnt?d=0.5" page supplies both the tuner list and the channel IDs used for all
             // tuners.
-            var str1 = this.getControllerPage("cnt?d=0.5");
-            var mainTuner = this.parseTuner(str1);
+            var mainTunerPage = this.getControllerPage("cnt?d=0.5");
+            var mainTuner = this.parseTuner(mainTunerPage);
             if (mainTuner == null)
             {
                 yield break;
@@ -57,16 +57,16 @@ namespace ValviRel.ViewModels
 
             // Maps channel name to channel ID. When the same channel name appears twice, the later
             // ID wins.
-            var programIdDic = new Dictionary<string, string>();
+            var channelIdDictionary = new Dictionary<string, string>();
             foreach (var program in mainTuner.CurrentPrograms)
             {
                 if (!String.IsNullOrEmpty(program.ChannelId))
                 {
-                    programIdDic[program.Channel.Name] = program.ChannelId;
+                    channelIdDictionary[program.Channel.Name] = program.ChannelId;
                 }
             }
 
-            foreach (var innerTuner in this.getTunerInfoList(str1))
+            foreach (var innerTuner in this.getTunerInfoList(mainTunerPage))
             {
                 var tuner = new Tuner();
                 tuner.Name = innerTuner.Number;
@@ -87,9 +87,9 @@ namespace ValviRel.ViewModels
                 {
                     // A channel ID from the main page fills in programmes whose own row gave none,
                     // or overwrites the ID they had.
-                    if (programIdDic.ContainsKey(program.Channel.Name))
+                    if (channelIdDictionary.ContainsKey(program.Channel.Name))
                     {
-                        program.ChannelId = programIdDic[program.Channel.Name];                        
+                        program.ChannelId = channelIdDictionary[program.Channel.Name];                        
                     }
                     
                     program.Tuner = tuner;
@@ -113,16 +113,16 @@ namespace ValviRel.ViewModels
             try
             {
                 string url = Properties.Settings.Default.TvRockProgramsUrl + name;
-                using (var webClient = new System.Net.WebClient())
+                using (var webClient = new WebClient())
                 {
-                    using (var stream = new StreamReader(webClient.OpenRead(url),
+                    using (var reader = new StreamReader(webClient.OpenRead(url),
                         Encoding.GetEncoding("Shift_JIS")))
                     {
-                        return stream.ReadToEnd();
+                        return reader.ReadToEnd();
                     }
                 }
             }
-            catch (WebException ex)
+            catch (WebException)
             {
                 return null;
             }
@@ -152,13 +152,13 @@ namespace ValviRel.ViewModels
 
             // At least four rows are required because row 1 holds the tuner cells and row 3 holds
             // the current programmes.
-            var tr_nodes = tableNode.Elements("tr").ToArray();
-            if (tr_nodes.Length < 4)
+            var trNodes = tableNode.Elements("tr").ToArray();
+            if (trNodes.Length < 4)
             {
                 return null;
             }
 
-            var trTuners = tr_nodes[1];
+            var trTuners = trNodes[1];
             var fonts = trTuners.Descendants("font");
 
             HtmlNode aNode;
@@ -198,13 +198,13 @@ namespace ValviRel.ViewModels
                 yield break;
             }
 
-            var tr_nodes = tableNode.Elements("tr").ToArray();
-            if (tr_nodes.Length < 4)
+            var trNodes = tableNode.Elements("tr").ToArray();
+            if (trNodes.Length < 4)
             {
                 yield break;
             }
 
-            var trTuners = tr_nodes[1];
+            var trTuners = trNodes[1];
             // The first cell of the tuner row is skipped. Each remaining cell is taken as one
             // tuner.
             var tds = trTuners.Descendants("td").Skip(1);
@@ -252,57 +252,57 @@ namespace ValviRel.ViewModels
                 return null;
             }
 
-            var tr_nodes = tableNode.Elements("tr").ToArray();
-            if (tr_nodes.Length < 4)
+            var trNodes = tableNode.Elements("tr").ToArray();
+            if (trNodes.Length < 4)
             {
                 return null;
             }
             #endregion
 
-            var trTuner = tr_nodes[2];
-            var tds1 = trTuner.Descendants("td").Skip(1).ToList();
+            var trTuner = trNodes[2];
+            var tunerCells = trTuner.Descendants("td").Skip(1).ToList();
 
             var tuner = new Tuner();
             // Recording is inferred when the second cell of row 2 contains no link.
-            tuner.IsRecording = !tds1[1].InnerHtml.Contains("<a");
+            tuner.IsRecording = !tunerCells[1].InnerHtml.Contains("<a");
 
-            var trCurrent = tr_nodes[3];
+            var trCurrent = trNodes[3];
             // The first nested row is skipped. Each row after it is read as one programme with at
             // least five cells.
             foreach (var tr in trCurrent.Descendants("tr").Skip(1))
             {
                 var tds = tr.Descendants("td").ToArray();
-                var pr = new CurrentProgram();
+                var program = new CurrentProgram();
 
                 var aNode = tds[0].Element("a");
                 if (aNode != null)
                 {
-                    pr.ChannelId = aNode.GetAttributeValue("href", "");                    
+                    program.ChannelId = aNode.GetAttributeValue("href", "");                    
                 }
 
-                pr.Channel = new ValviRel.Parser.Channel(tds[1].InnerText);
+                program.Channel = new Channel(tds[1].InnerText);
 
                 // The time cell is expected to read "HH:MM～HH:MM". Both times are placed on
                 // today's date, so a programme that crosses midnight ends before it starts.
                 var times = tds[2].InnerText.Split('～');
                 if (times.Length == 2)
                 {
-                    var ss = times[0].Split(':');
-                    var es = times[1].Split(':');
-                    if ((ss.Length == 2) && (es.Length == 2))
+                    var start = times[0].Split(':');
+                    var end = times[1].Split(':');
+                    if ((start.Length == 2) && (end.Length == 2))
                     {
-                        var d = DateTime.Now;
-                        pr.StartTime = new DateTime(d.Year, d.Month, d.Day,
-                            int.Parse(ss[0]), int.Parse(ss[1]), 0);
-                        pr.EndTime = new DateTime(d.Year, d.Month, d.Day,
-                            int.Parse(es[0]), int.Parse(es[1]), 0);
+                        var now = DateTime.Now;
+                        program.StartTime = new DateTime(now.Year, now.Month, now.Day,
+                            int.Parse(start[0]), int.Parse(start[1]), 0);
+                        program.EndTime = new DateTime(now.Year, now.Month, now.Day,
+                            int.Parse(end[0]), int.Parse(end[1]), 0);
                     }
                 }
 
-                pr.Title = tds[3].InnerText;
-                pr.Description = tds[4].InnerText;
+                program.Title = tds[3].InnerText;
+                program.Description = tds[4].InnerText;
 
-                tuner.CurrentPrograms.Add(pr);
+                tuner.CurrentPrograms.Add(program);
             }
 
             return tuner;

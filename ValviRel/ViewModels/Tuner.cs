@@ -43,18 +43,18 @@ namespace ValviRel.ViewModels
             // loop.
             foreach (var program in CurrentPrograms.ToArray())
             {
-                var isRemoved = false;
+                var isFound = false;
                 foreach (var newProgram in newTuner.CurrentPrograms)
                 {
                     if (newProgram.Title == program.Title && newProgram.Channel.Equals(program.Channel))
                     {
                         program.Reload(newProgram);
                         remainedPrograms.Remove(newProgram);
-                        isRemoved = true;
+                        isFound = true;
                         break;
                     }
                 }
-                if (!isRemoved)
+                if (!isFound)
                     CurrentPrograms.Remove(program);
             }
             foreach (var newProgram in remainedPrograms)
