@@ -12,7 +12,7 @@ namespace ValviRel.Contracts.Services
         /// <summary>
         /// 監視するフォルダ
         /// </summary>
-        IEnumerable<ITargetFolder> TargetFolders2 { get; }
+        IEnumerable<ITargetFolder> TargetFolders { get; }
     }
 
     public interface ISchedulerService

@@ -137,8 +137,8 @@ namespace ValviRel.ViewModels
                 {
                     if (Directory.Exists(folder.Path))
                     {
-                        var subs = EnumerateSubDirFiles(folder.Path, folder.IncludeSubdirectories);
-                        files.AddRange(subs);
+                        var folderFiles = EnumerateSubDirFiles(folder.Path, folder.IncludeSubdirectories);
+                        files.AddRange(folderFiles);
                     }
                 }
 
@@ -153,7 +153,7 @@ namespace ValviRel.ViewModels
                 {
                     foreach (var file in TsFiles.OfType<TsFile>())
                     {
-                        _tsFileMap[file.FullName] = (file);
+                        _tsFileMap[file.FullName] = file;
                     }
                 }
 
@@ -175,13 +175,13 @@ namespace ValviRel.ViewModels
 
             if (ValviRel.Properties.Settings.Default.AutoListPlay)
             {
-                var similars = new List<IVideoFile>();
+                var laterFiles = new List<IVideoFile>();
                 // Auto list: the chosen file first, then every file created later, oldest first.
                 foreach (var current in TsFiles.Where(t => t.CreationTime > tsFile.CreationTime))
                 {
-                    similars.Add(current);
+                    laterFiles.Add(current);
                 }
-                var sortedList = similars.ToArray();
+                var sortedList = laterFiles.ToArray();
 
                 Array.Sort(sortedList, (ts1, ts2) => ts1.CreationTime.CompareTo(ts2.CreationTime));
                 PlayVideoFiles(new TsFile[] { tsFile }.Concat(sortedList), onNewWindow);
@@ -277,7 +277,7 @@ namespace ValviRel.ViewModels
         /// Lazy enumeration of files ending in ".ts" (case-sensitive), recursing into subfolders
         /// when includeSubs is set. A folder that may not be read is skipped.
         /// </summary>
-        public System.Collections.Generic.IEnumerable<TsFile> EnumerateSubDirFiles(string dirPath, bool includeSubs)
+        public IEnumerable<TsFile> EnumerateSubDirFiles(string dirPath, bool includeSubs)
         {
             FileInfo[] files;
             try
@@ -366,7 +366,7 @@ namespace ValviRel.ViewModels
         /// <summary>
         /// Explicit interface member exposing the same TargetFolders collection.
         /// </summary>
-        IEnumerable<ITargetFolder> ILibraryService.TargetFolders2
+        IEnumerable<ITargetFolder> ILibraryService.TargetFolders
         {
             get { return TargetFolders; }
         }

@@ -129,20 +129,20 @@ namespace ValviRel.ViewModels
             Channels = channels;
             RaisePropertyChanged("Channels");
 
-            var bw = new BackgroundWorker();
-            _worker = bw;
-            bw.WorkerReportsProgress = true;
-            bw.DoWork += (sender, e) =>
+            var worker = new BackgroundWorker();
+            _worker = worker;
+            worker.WorkerReportsProgress = true;
+            worker.DoWork += (sender, e) =>
             {
                 // Batches are handed over through ReportProgress, so ProgressChanged runs on the
                 // UI thread and can change Channels safely.
-                var pg_parser = new ProgramGuideParser(_selectedDay, _broadcasting);
-                while (!pg_parser.EndOfParse) {
-                    var _chs = pg_parser.ParseNext();
-                    bw.ReportProgress(0, _chs);
+                var parser = new ProgramGuideParser(_selectedDay, _broadcasting);
+                while (!parser.EndOfParse) {
+                    var parsedChannels = parser.ParseNext();
+                    worker.ReportProgress(0, parsedChannels);
                 }
             };
-            bw.RunWorkerCompleted += (sender, e) =>
+            worker.RunWorkerCompleted += (sender, e) =>
             {
                 if (e.Error != null)
                     Views.Toast.MakeText(e.Error.Message).Show(4000);
@@ -173,49 +173,49 @@ namespace ValviRel.ViewModels
                     }
                 }
             };
-            bw.ProgressChanged += (sender, e) =>
+            worker.ProgressChanged += (sender, e) =>
             {
-                if (bw != _worker)
+                if (worker != _worker)
                     return;
-                var _newChannels = (List<Parser.Channel>)e.UserState;
+                var newChannels = (List<Channel>)e.UserState;
 
                 // Channels is set earlier in Update, so this branch only runs if it has been
                 // cleared.
                 if (Channels == null) {
-                    Channels = new ObservableCollection<IChannel>(_newChannels);
+                    Channels = new ObservableCollection<IChannel>(newChannels);
                     int i = 0;
-                    foreach (var _channel in _newChannels) {
-                        _channel.Order = i++;
-                        _nameChannels[_channel.Name] = _channel;
+                    foreach (var newChannel in newChannels) {
+                        newChannel.Order = i++;
+                        _nameChannels[newChannel.Name] = newChannel;
                     }
 
                     RaisePropertyChanged("Channels");
                 } else {
-                    foreach (var _channel in _newChannels) {
+                    foreach (var newChannel in newChannels) {
                         // A known channel keeps its object and position and gets type, Id,
                         // programmes and bookings merged in; a new name goes to the end.
-                        if (_nameChannels.ContainsKey(_channel.Name)) {
-                            var ch = _nameChannels[_channel.Name];
-                            ch.Type = _channel.Type;
-                            ch.Id = _channel.Id;
+                        if (_nameChannels.ContainsKey(newChannel.Name)) {
+                            var channel = _nameChannels[newChannel.Name];
+                            channel.Type = newChannel.Type;
+                            channel.Id = newChannel.Id;
 
-                            foreach (var program in _channel.Programs.ToArray())
-                                ch.Programs.Add(program);
-                            foreach (var recTask in _channel.RecTasks.ToArray())
-                                ch.RecTasks.Add(recTask);
+                            foreach (var program in newChannel.Programs.ToArray())
+                                channel.Programs.Add(program);
+                            foreach (var recTask in newChannel.RecTasks.ToArray())
+                                channel.RecTasks.Add(recTask);
                         } else {
-                            _nameChannels.Add(_channel.Name, _channel);
+                            _nameChannels.Add(newChannel.Name, newChannel);
                             // The next Order equals the current count, keeping Order the same as
                             // the index.
-                            _channel.Order = Channels.Count;
-                            Channels.Add(_channel);
+                            newChannel.Order = Channels.Count;
+                            Channels.Add(newChannel);
                         }
                     }
 
                 }
             };
 
-            bw.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         #region Date Property
@@ -244,24 +244,24 @@ namespace ValviRel.ViewModels
 
         public void UpdateAsync()
         {
-            var bw = new BackgroundWorker();
-            _worker = bw;
-            bw.WorkerReportsProgress = true;
-            bw.DoWork += (sender, e) =>
+            var worker = new BackgroundWorker();
+            _worker = worker;
+            worker.WorkerReportsProgress = true;
+            worker.DoWork += (sender, e) =>
             {
-                var pg_parser = new ProgramGuideParser(_selectedDay, _broadcasting);
-                var _result = pg_parser.ParseAll();
-                bw.ReportProgress(0, _result);
+                var parser = new ProgramGuideParser(_selectedDay, _broadcasting);
+                var parsedChannels = parser.ParseAll();
+                worker.ReportProgress(0, parsedChannels);
             };
-            bw.RunWorkerCompleted += (sender, e) =>
+            worker.RunWorkerCompleted += (sender, e) =>
             {
                 if (e.Error != null)
                     Views.Toast.MakeText(e.Error.Message).Show(4000);
                 return;
             };
-            bw.ProgressChanged += (sender, e) =>
+            worker.ProgressChanged += (sender, e) =>
             {
-                if (bw != _worker)
+                if (worker != _worker)
                     return;
                 var newChannels = (List<Channel>)e.UserState;
                 // Merges a full parse into the existing channels; matched channels are reloaded in
@@ -271,7 +271,7 @@ namespace ValviRel.ViewModels
                     ((Channel)oldChannel).Reload((Channel)newChannel);
                 });
             };
-            bw.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private void Reload()

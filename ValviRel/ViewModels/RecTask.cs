@@ -12,7 +12,7 @@ namespace ValviRel.ViewModels
     {
         public string Id { get; set; }
         public int Order { get; set; }
-        private bool _isRecoring;
+        private bool _isRecording;
 
         public IProgram Program {
             get;
@@ -27,9 +27,9 @@ namespace ValviRel.ViewModels
             get
             {
                 // Counts a program as recording up to five seconds before its start; the result is
-                // cached in _isRecoring so Reload can tell whether the value changed.
-                _isRecoring = Program.StartTime <= DateTime.Now.AddSeconds(5);
-                return _isRecoring;
+                // cached in _isRecording so Reload can tell whether the value changed.
+                _isRecording = Program.StartTime <= DateTime.Now.AddSeconds(5);
+                return _isRecording;
             }
         }
 
@@ -45,8 +45,8 @@ namespace ValviRel.ViewModels
         {
             // Must read the cache before Program is replaced, so the comparison uses the old
             // program's state against the current clock.
-            bool isRecoringCache = _isRecoring;
-            if(isRecoringCache != IsRecording)
+            bool wasRecording = _isRecording;
+            if(wasRecording != IsRecording)
             {
                 RaisePropertyChanged("IsRecording");
             }
@@ -95,7 +95,7 @@ namespace ValviRel.ViewModels
         public DateTime EndTime { get; set; }
         public int IdleTime { get; set; }
         public int ReadyTime { get; set; }
-        public int TaleTime { get; set; }
+        public int TailTime { get; set; }
         public string ComputerName { get; set; }
 
         public int Priority { get; set; }

@@ -50,9 +50,9 @@ namespace ValviRel.ViewModels
                 if (!_fileInfo.Exists) return 0;
                 // Decimal gigabytes rounded to one place: 1,234,567,890 bytes gives 1.2. A missing
                 // file reports 0.
-                var sizeMB = _fileInfo.Length / 1000000000D;
-                sizeMB = Math.Round(sizeMB, 1);
-                return sizeMB;
+                var sizeGB = _fileInfo.Length / 1000000000D;
+                sizeGB = Math.Round(sizeGB, 1);
+                return sizeGB;
             }
         }
 

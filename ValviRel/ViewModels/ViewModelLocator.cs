@@ -80,17 +80,17 @@ namespace ValviRel.ViewModels
             }
         }
 
-        private static IProgramGuideService _programsService;
+        private static IProgramGuideService _programGuideService;
         [System.ComponentModel.Composition.Import(typeof(IProgramGuideService))]
         public IProgramGuideService ProgramGuideService
         {
             get
             {
-                return _programsService;
+                return _programGuideService;
             }
             set
             {
-                _programsService = value;
+                _programGuideService = value;
             }
         }
         

@@ -26,7 +26,7 @@ namespace ValviRel.Views
             colorListComboBox4.ItemsSource = itemSource;
 
             // The library's own folder list: each change makes it watch and scan again.
-            targetFoldersDataGrid.ItemsSource = new ViewModelLocator().Library.TargetFolders2;
+            targetFoldersDataGrid.ItemsSource = new ViewModelLocator().Library.TargetFolders;
 
             chooseColor(colorListComboBox, "LibraryGridRowColor1");
             chooseColor(colorListComboBox2, "LibraryGridRowColor2");
