@@ -69,7 +69,7 @@ namespace ValviRel.Views
                 _dataGrid.ContextMenu.Items.Add(DataGridExtender.GenerateColumnSelectMenuItem(_dataGrid, "列選択"));
 
                 var serializer = new DataGridStateSerializer();
-                serializer.Deserialize((DataGrid)sender, Settings.Default.ControllerDataGridState);
+                serializer.Deserialize(_dataGrid, Settings.Default.ControllerDataGridState);
                 
             }
         }

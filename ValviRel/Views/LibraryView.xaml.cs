@@ -48,14 +48,14 @@ namespace ValviRel.Views
                 serializer.Deserialize(dataGrid, Properties.Settings.Default.TsFileDataGridState);
 
                 var commonHeaderContextMenu = (ContextMenu)FindResource("commonHeaderContextMenu");
-                var menu_item = DataGridExtender.GenerateColumnSelectMenuItem(dataGrid, "列選択");
-                commonHeaderContextMenu.Items.Add(menu_item);
+                var menuItem = DataGridExtender.GenerateColumnSelectMenuItem(dataGrid, "列選択");
+                commonHeaderContextMenu.Items.Add(menuItem);
 
                 // A separate menu item is generated for the grid's own menu, because one MenuItem
                 // can belong to only one menu.
                 dataGridContextMenu.Items.Add(DataGridExtender.GenerateColumnSelectMenuItem(dataGrid, "列選択"));
         
-                dataGrid.SelectionChanged += (a, ew) =>
+                dataGrid.SelectionChanged += (s, args) =>
                 {
                     // Only the selection change that follows a delete moves the current cell, so
                     // keyboard navigation continues from the new selection.
@@ -175,10 +175,10 @@ namespace ValviRel.Views
         {
             if (dataGrid.SelectedItems == null) return;
 
-            var snippets = dataGrid.SelectedItems.OfType<IVideoFile>();
+            var files = dataGrid.SelectedItems.OfType<IVideoFile>();
 
             var locator = new ViewModelLocator();
-            locator.Library.PlayVideoFiles(snippets, false);
+            locator.Library.PlayVideoFiles(files, false);
         }
 
         /// <summary>
@@ -188,19 +188,19 @@ namespace ValviRel.Views
         {
             if (dataGrid.SelectedItems == null) return;
 
-            var snippets = dataGrid.SelectedItems.OfType<IVideoFile>();
+            var files = dataGrid.SelectedItems.OfType<IVideoFile>();
 
             var locator = new ViewModelLocator();
-            locator.Library.PlayVideoFiles(snippets, true);
+            locator.Library.PlayVideoFiles(files, true);
         }
 
         private void リスト再生MenuItem_Click_1(object sender, RoutedEventArgs e)
         {
             if (DataContext is MainViewModel && dataGrid.SelectedItems != null)
             {
-                var snippets = dataGrid.SelectedItems.OfType<IVideoFile>();
+                var files = dataGrid.SelectedItems.OfType<IVideoFile>();
                 var locator = new ViewModelLocator();
-                locator.Library.PlayVideoFiles(snippets, false);
+                locator.Library.PlayVideoFiles(files, false);
 
             }
         }
@@ -277,9 +277,9 @@ namespace ValviRel.Views
             {
                 if (dataGrid.SelectedItems != null)
                 {
-                    var snippets = dataGrid.SelectedItems.OfType<IVideoFile>();
+                    var files = dataGrid.SelectedItems.OfType<IVideoFile>();
                     var locator = new ViewModelLocator();
-                    locator.Library.PlayVideoFiles(snippets, false);
+                    locator.Library.PlayVideoFiles(files, false);
                 }
                 // Marked handled so the grid does not also move to the next row on Enter.
                 e.Handled = true;

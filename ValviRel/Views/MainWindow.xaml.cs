@@ -40,11 +40,8 @@ namespace ValviRel.Views
             // Plugins
             foreach (var plugin in Plugins)
             {
-                // Copy taken per iteration so each Click lambda captures its own plugin; in C# 4
-                // the foreach variable is shared across iterations.
-                var plg = plugin;
-                var button = new Button() { Content = plg.Title };
-                button.Click += (s, e) =>  addWorkspace(plg);
+                var button = new Button() { Content = plugin.Title };
+                button.Click += (s, e) =>  addWorkspace(plugin);
 
                 toolBar.Items.Add(button);
             }
@@ -101,10 +98,10 @@ namespace ValviRel.Views
         {
             // Two-way binding restores the saved window state and writes changes back to settings,
             // which are saved on close.
-            var binding = new Binding("WindowState") { Mode = BindingMode.TwoWay, Source = ValviRel.Properties.Settings.Default };
+            var binding = new Binding("WindowState") { Mode = BindingMode.TwoWay, Source = Properties.Settings.Default };
             this.SetBinding(WindowStateProperty, binding);
 
-            ValviRel.Views.Toast.TargetPanel = grid;
+            Toast.TargetPanel = grid;
         }
 
         private void dockManager_Loaded(object sender, RoutedEventArgs e)
@@ -147,11 +144,11 @@ namespace ValviRel.Views
             // Only named documents are recorded, in dockManager.Documents order; this is what
             // OnImportsSatisfied reopens next start.
             Properties.Settings.Default.EnabledViews = String.Join(",", this.dockManager.Documents.Where(d => !String.IsNullOrEmpty(d.Name)).Select(d => d.Name));
-            foreach (var plug in _workspaceContents.Keys)
+            foreach (var workspace in _workspaceContents.Keys)
             {
                 // Every workspace opened during this session gets OnClose, including ones whose
                 // document was closed since.
-                plug.OnClose();
+                workspace.OnClose();
             }
             // Saved last so EnabledViews, window state and anything plugins set in OnClose are all
             // persisted.

@@ -20,18 +20,18 @@ namespace ValviRel.Views
             // Each combo box lists the names of the predefined Brushes properties.
             var itemSource = typeof(Brushes).GetProperties().Select(b => b.Name).ToArray();
 
-            colorListComboBox.ItemsSource = itemSource;
-            colorListComboBox2.ItemsSource = itemSource;
-            colorListComboBox3.ItemsSource = itemSource;
-            colorListComboBox4.ItemsSource = itemSource;
+            libraryRowColorComboBox.ItemsSource = itemSource;
+            libraryAlternatingRowColorComboBox.ItemsSource = itemSource;
+            recTaskListRowColorComboBox.ItemsSource = itemSource;
+            recTaskListAlternatingRowColorComboBox.ItemsSource = itemSource;
 
             // The library's own folder list: each change makes it watch and scan again.
             targetFoldersDataGrid.ItemsSource = new ViewModelLocator().Library.TargetFolders;
 
-            chooseColor(colorListComboBox, "LibraryGridRowColor1");
-            chooseColor(colorListComboBox2, "LibraryGridRowColor2");
-            chooseColor(colorListComboBox3, "RecTaskListGridRowColor1");
-            chooseColor(colorListComboBox4, "RecTaskListGridRowColor2");
+            chooseColor(libraryRowColorComboBox, "LibraryGridRowColor1");
+            chooseColor(libraryAlternatingRowColorComboBox, "LibraryGridRowColor2");
+            chooseColor(recTaskListRowColorComboBox, "RecTaskListGridRowColor1");
+            chooseColor(recTaskListAlternatingRowColorComboBox, "RecTaskListGridRowColor2");
         }
 
         /// <summary>

@@ -27,12 +27,12 @@ namespace ValviRel.Views
 		public ProgramGuideView()
 		{
 			this.InitializeComponent();
-            this.Loaded += PluginSample_Loaded;
+            this.Loaded += ProgramGuideView_Loaded;
 
             this.FindResource("ProgramToolTip");
 		}
 
-        void PluginSample_Loaded(object sender, RoutedEventArgs e)
+        void ProgramGuideView_Loaded(object sender, RoutedEventArgs e)
         {
             if (_onceLoaded)
             {
@@ -60,11 +60,11 @@ namespace ValviRel.Views
                 // dispatcher.
                 this.daysItemsControl.Dispatcher.Invoke(new Action(() =>
                     {
-                        var d = this.daysItemsControl.DataContext;
+                        var context = this.daysItemsControl.DataContext;
                         // Setting the context to null and back makes the bindings read the day
                         // list again.
                         this.daysItemsControl.DataContext = null;
-                        this.daysItemsControl.DataContext = d;
+                        this.daysItemsControl.DataContext = context;
                         this.daysItemsControl.SelectedIndex = -1;
                         // After the first switch the timer repeats every 24 hours from that tick.
                         changeDaysTimer.Interval = TimeSpan.FromDays(1).TotalMilliseconds;
@@ -96,20 +96,20 @@ namespace ValviRel.Views
         {
             // Runs before the guide has been laid out on first load, so the width may be 0 until
             // the next minute's refresh.
-            nowline.Width = t.ActualWidth;
-            TimeSpan diff;
+            nowline.Width = guideItemsControl.ActualWidth;
+            TimeSpan sinceMidnight;
             // Times before 4 a.m. belong to the previous guide day and sit below the 24 h mark; at
             // 01:30 the offset is 25.5 hours.
             if (DateTime.Now.Hour < 4)
             {
-                diff = (DateTime.Now - DateTime.Now.Date).Add(TimeSpan.FromHours(24));
+                sinceMidnight = (DateTime.Now - DateTime.Now.Date).Add(TimeSpan.FromHours(24));
             }
             else
             {
-                diff = DateTime.Now - DateTime.Now.Date;
+                sinceMidnight = DateTime.Now - DateTime.Now.Date;
             }
             // Top = hour height × hours since the guide day's midnight, e.g. 60 × 25.5 = 1530.
-            nowline.SetValue(Canvas.TopProperty, Settings.Default.ProgramGuideHourLength * diff.TotalHours);
+            nowline.SetValue(Canvas.TopProperty, Settings.Default.ProgramGuideHourLength * sinceMidnight.TotalHours);
         }
 
 		#region IWorkspace Member
@@ -161,14 +161,14 @@ namespace ValviRel.Views
 
         private void Border_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var program = sender as FrameworkElement;
-            if (program != null && program.DataContext is Program)
+            var element = sender as FrameworkElement;
+            if (element != null && element.DataContext is Program)
             {
                 if (this._selectedProgram != null)
                 {
                     this._selectedProgram.IsSelected = false;
                 }
-                this._selectedProgram = (Program)program.DataContext;
+                this._selectedProgram = (Program)element.DataContext;
                 this._selectedProgram.IsSelected = true;
             }
         }
@@ -186,22 +186,22 @@ namespace ValviRel.Views
         {
             // Scroll distance is twice the wheel delta, kept within 0 and ExtentHeight; marking
             // the event handled stops the default scroll.
-            double offset = 2.0;
+            double factor = 2.0;
             var scrollView = sender as ScrollViewer;
             if (scrollView != null)
             {
-                var off = scrollView.VerticalOffset - e.Delta * offset;
-                if (off < 0)
+                var newOffset = scrollView.VerticalOffset - e.Delta * factor;
+                if (newOffset < 0)
                 {
                     scrollView.ScrollToVerticalOffset(0);
                 }
-                else if (off > scrollView.ExtentHeight)
+                else if (newOffset > scrollView.ExtentHeight)
                 {
                     scrollView.ScrollToVerticalOffset(scrollView.ExtentHeight);
                 }
                 else
                 {
-                    scrollView.ScrollToVerticalOffset(off);
+                    scrollView.ScrollToVerticalOffset(newOffset);
                 }
                 e.Handled = true;
             }

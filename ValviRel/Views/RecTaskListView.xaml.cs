@@ -41,10 +41,10 @@ namespace ValviRel.Views
             if (!hasLoadedOnce)
             {
                 this.hasLoadedOnce = true;
-                var s = new DataGridStateSerializer();
-                s.Deserialize(this.dataGrid, Settings.Default.RecTaskListGridState);
+                var serializer = new DataGridStateSerializer();
+                serializer.Deserialize(this.dataGrid, Settings.Default.RecTaskListGridState);
                 // Adds a column-choice entry to the row context menu.
-                dataGridContextMenu.Items.Add(ValviRel.DataGridExtensions.DataGridExtender.GenerateColumnSelectMenuItem(this.dataGrid, "列選択"));
+                dataGridContextMenu.Items.Add(DataGridExtender.GenerateColumnSelectMenuItem(this.dataGrid, "列選択"));
             }
 
         }
@@ -89,9 +89,9 @@ namespace ValviRel.Views
         /// </summary>
         public void OnClose()
         {
-            var s = new DataGridStateSerializer();
-            var ss = s.Serialize(this.dataGrid);
-            Settings.Default.RecTaskListGridState = ss;
+            var serializer = new DataGridStateSerializer();
+            var state = serializer.Serialize(this.dataGrid);
+            Settings.Default.RecTaskListGridState = state;
         }
 
         public FrameworkElement View

@@ -37,11 +37,11 @@ namespace ValviRel.Views
         {
             if (Application.Current != null)
             {
-                Application.Current.Dispatcher.Invoke(new Action(() => _show(milliSeconds)));
+                Application.Current.Dispatcher.Invoke(new Action(() => show(milliSeconds)));
             }
         }
 
-        private void _show(int milliSeconds)
+        private void show(int milliSeconds)
         {
             if (TargetPanel != null)
             {
@@ -50,19 +50,19 @@ namespace ValviRel.Views
                 // keep the default index of 0.
                 Panel.SetZIndex(canvas, 33);
 
-                TextBlock tb = new TextBlock
+                TextBlock textBlock = new TextBlock
                 {
                     TextWrapping = TextWrapping.WrapWithOverflow,
                     Text = _message,
                     FontSize = 16,
                     Foreground = Brushes.White,
                 };
-                tb.MaxWidth = 400;
+                textBlock.MaxWidth = 400;
 
-                Border b = new Border();
-                b.BorderBrush = Brushes.White;
-                b.BorderThickness = new Thickness(1);
-                b.Background = new SolidColorBrush(Color.FromArgb(200, 0, 0, 0));
+                Border border = new Border();
+                border.BorderBrush = Brushes.White;
+                border.BorderThickness = new Thickness(1);
+                border.Background = new SolidColorBrush(Color.FromArgb(200, 0, 0, 0));
 
                 // The context menu lets the user copy the message text, since the toast itself is
                 // not selectable.
@@ -71,16 +71,16 @@ namespace ValviRel.Views
                 {
                     Clipboard.SetData(DataFormats.Text, _message);
                 };
-                b.ContextMenu = new ContextMenu();
-                b.ContextMenu.Items.Add(copyMenu);
+                border.ContextMenu = new ContextMenu();
+                border.ContextMenu.Items.Add(copyMenu);
 
                 // The toast is placed one eighth down and halfway across the panel. On an 800×400
                 // panel its top-left corner sits at (400, 50).
-                Canvas.SetTop(b, TargetPanel.ActualHeight / 8);
-                Canvas.SetLeft(b, TargetPanel.ActualWidth / 2);
-                b.Padding = new Thickness(10);
-                b.Child = tb;
-                canvas.Children.Add(b);
+                Canvas.SetTop(border, TargetPanel.ActualHeight / 8);
+                Canvas.SetLeft(border, TargetPanel.ActualWidth / 2);
+                border.Padding = new Thickness(10);
+                border.Child = textBlock;
+                canvas.Children.Add(border);
                 TargetPanel.Children.Add(canvas);
 
                 // A background thread waits, so the UI thread is never blocked. Removal goes back

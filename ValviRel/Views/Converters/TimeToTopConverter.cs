@@ -26,9 +26,8 @@ namespace ValviRel.Views.Converters
                 // A programme starting before 4:00 that is not marked IsFormer belongs to the
                 // previous guide day, so 24 hours are added: 02:00 becomes 26 × hour height.
                 if (!program.IsFormer && start.Hour < 4) {
-                    var diff = start - start.Date;
-                    var diff2 = diff.Add(new TimeSpan(24, 0, 0));
-                    return diff2.TotalHours * (double)values[0];
+                    var timeOfDay = start - start.Date;
+                    return timeOfDay.Add(new TimeSpan(24, 0, 0)).TotalHours * (double)values[0];
                 }
 
                 return (start - start.Date).TotalHours * (double)values[0];
