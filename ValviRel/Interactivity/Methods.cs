@@ -21,11 +21,11 @@ namespace ValviRel.Interactivity{
          /// Only commands created through ProvideValue are in the dictionary; other elements whose
          /// Parameter changes are ignored.
          /// </summary>
-         private static void MethodToCommand_ParameterChanged(DependencyObject arg1, DependencyPropertyChangedEventArgs arg2){
-             MethodCommand m;
-             if(_dictionary.TryGetValue(arg1, out m))
+         private static void MethodToCommand_ParameterChanged(DependencyObject element, DependencyPropertyChangedEventArgs e){
+             MethodCommand command;
+             if(_dictionary.TryGetValue(element, out command))
              {
-                 m.UpdateExecuteChanged();
+                 command.UpdateExecuteChanged();
              }
         }
          /// <summary>
@@ -77,10 +77,10 @@ namespace ValviRel.Interactivity{
                 throw new InvalidOperationException();                                
             }
             // ElementName and Path are not passed on; only the method names are used.
-            MethodCommand m= new MethodCommand(targetObject, this.Execute, this.CanExecute);
+            MethodCommand command= new MethodCommand(targetObject, this.Execute, this.CanExecute);
 
-            _dictionary.Add(targetObject, m);
-            return m;
+            _dictionary.Add(targetObject, command);
+            return command;
         }
         
     }
@@ -125,28 +125,28 @@ namespace ValviRel.Interactivity{
             // thread between the read and the swap.
             add
             {
-                EventHandler ch = this.canExecuteChanged;
-                EventHandler cx;
+                EventHandler current = this.canExecuteChanged;
+                EventHandler expected;
                 do
                 {
-                    cx = ch;
-                    EventHandler x = (EventHandler)Delegate.Combine(cx, value);
-                    ch = System.Threading.Interlocked.CompareExchange(
-                        ref this.canExecuteChanged, x, cx);
-                } while (ch != cx);
+                    expected = current;
+                    EventHandler combined = (EventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(
+                        ref this.canExecuteChanged, combined, expected);
+                } while (current != expected);
             }
             // Same compare-and-swap retry as add, so concurrent removals are not lost.
             remove
             {
-                EventHandler ch = this.canExecuteChanged;
-                EventHandler cx;
+                EventHandler current = this.canExecuteChanged;
+                EventHandler expected;
                 do
                 {
-                    cx = ch;
-                    EventHandler x = (EventHandler)Delegate.Remove(cx, value);
-                    ch = System.Threading.Interlocked.CompareExchange(
-                        ref this.canExecuteChanged, x, cx);
-                } while (ch != cx);
+                    expected = current;
+                    EventHandler removed = (EventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(
+                        ref this.canExecuteChanged, removed, expected);
+                } while (current != expected);
             }
         }
 
@@ -156,12 +156,11 @@ namespace ValviRel.Interactivity{
         /// </summary>
         public void Execute(object parameter)
         {
-            var source = (ICommandSource)_bindingTarget;
             object target = _bindingTarget.GetValue(MethodToCommand.TargetProperty);
-            object para = _bindingTarget.GetValue(MethodToCommand.ParameterProperty);
+            object argument = _bindingTarget.GetValue(MethodToCommand.ParameterProperty);
             
             // Throws InvalidOperationException if Target is null or the method name is empty.
-            EventToMethod.InvokeMethod(target, _methodName, para);
+            EventToMethod.InvokeMethod(target, _methodName, argument);
         }
 
         /// <summary>
@@ -172,20 +171,18 @@ namespace ValviRel.Interactivity{
         {
             if(!string.IsNullOrEmpty(_canExecuteMethodName))
             {
-                ICommandSource source = (ICommandSource)_bindingTarget;
-                
                 object target = _bindingTarget.GetValue(MethodToCommand.TargetProperty);
-                object para = _bindingTarget.GetValue(MethodToCommand.ParameterProperty);
+                object argument = _bindingTarget.GetValue(MethodToCommand.ParameterProperty);
         
                 // A null Target, e.g. before its binding resolves, disables the command.
                 if(target == null)
                 {
                     return false;
                 }
-                object r = EventToMethod.InvokeMethod(target, _canExecuteMethodName,para);
-                if(r is bool)
+                object result = EventToMethod.InvokeMethod(target, _canExecuteMethodName,argument);
+                if(result is bool)
                 {
-                    return (bool)r;
+                    return (bool)result;
                 }
             }
             return true;
@@ -217,7 +214,7 @@ namespace ValviRel.Interactivity{
                  }));
         public static object GetParameter(DependencyObject obj)
         {
-            return (object)obj.GetValue(ParameterProperty);
+            return obj.GetValue(ParameterProperty);
         }
 
         public static void SetParameter(DependencyObject obj, object value)
@@ -248,7 +245,7 @@ namespace ValviRel.Interactivity{
                  }));
         public static object GetTarget(DependencyObject obj)
         {
-            return (object)obj.GetValue(TargetProperty);
+            return obj.GetValue(TargetProperty);
         }
 
         public static void SetTarget(DependencyObject obj, object value)
@@ -329,10 +326,10 @@ namespace ValviRel.Interactivity{
         /// </summary>
         public static object InvokeMethod(object target, string methodName, object parameter)
         {
-            var m = getMethodFromObject(target, methodName, parameter);
-            if(m!=null && m.Item1!=null)
+            var found = getMethodFromObject(target, methodName, parameter);
+            if(found!=null && found.Item1!=null)
             {
-                return m.Item1.Invoke(target, m.Item2);
+                return found.Item1.Invoke(target, found.Item2);
             }
             return null;
         }
@@ -346,14 +343,14 @@ namespace ValviRel.Interactivity{
             {
                 throw new InvalidOperationException();
             }
-            MethodInfo m=null;
+            MethodInfo method=null;
             object[] args=null;
             // A null parameter always selects the parameterless overload, even if a one-argument
             // method exists.
             if (parameter == null)
             {
-                m = target.GetType().GetMethod(methodName, new Type[] { });
-                if(m != null)
+                method = target.GetType().GetMethod(methodName, new Type[] { });
+                if(method != null)
                 {
                     args = new object[] { };
                 }
@@ -363,15 +360,15 @@ namespace ValviRel.Interactivity{
                 // Exact-type lookup: an int parameter matches Foo(int) but not Foo(object), so
                 // such a call finds no method.
                 Type[] types = new Type[] { parameter.GetType() };
-                m = target.GetType().GetMethod(methodName, types);
-                if(m != null)
+                method = target.GetType().GetMethod(methodName, types);
+                if(method != null)
                 {
                     args = new object[] { parameter };
                 }
             }
                         
             // Item1 and Item2 are both null when nothing matches.
-            return Tuple.Create(m, args);
+            return Tuple.Create(method, args);
         }
     }
 }
