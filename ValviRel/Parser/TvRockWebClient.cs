@@ -15,12 +15,10 @@ namespace ValviRel.Parser
             {
                 // The base URL setting is joined without a separator, so it must end where "now"
                 // belongs. r=1 adds a reservation for channel c and programme e.
-                string Uri = Properties.Settings.Default.TvRockProgramsUrl + string.Format("now?r=1&c={0}&e={1}", channelId, programId);
+                string uri = Properties.Settings.Default.TvRockProgramsUrl + string.Format("now?r=1&c={0}&e={1}", channelId, programId);
 
                 // Any WebException from the request reaches the caller.
-                string result = wc.DownloadString(Uri);
-
-                return result;
+                return wc.DownloadString(uri);
             }
         }
 
@@ -33,11 +31,9 @@ namespace ValviRel.Parser
             using (WebClient wc = new WebClient())
             {
                 // r=2 removes the reservation with the given id, as read by RecTaskListParser.
-                string Uri = Properties.Settings.Default.TvRockProgramsUrl + string.Format("now?r=2&i={0}", recTaskId );
+                string uri = Properties.Settings.Default.TvRockProgramsUrl + string.Format("now?r=2&i={0}", recTaskId );
 
-                string result = wc.DownloadString(Uri);
-
-                return result;
+                return wc.DownloadString(uri);
             }
         }
     }

@@ -26,18 +26,18 @@ namespace ValviRel.Parsers
         public void SetTime(string str, Program program)
         {
             // Expects text of the form "M月D日(曜) H:MM～HH:MM". Group 3, the weekday, is not used.
-            Regex span = new Regex(@"([0-9]{1,2})月([0-9]{1,2})日\((.)\)\ ([0-9]{1,2}):([0-9]{2})～([0-9]{2}):([0-9]{2})");
-            var targetSpan = span.Match(str);
+            Regex pattern = new Regex(@"([0-9]{1,2})月([0-9]{1,2})日\((.)\)\ ([0-9]{1,2}):([0-9]{2})～([0-9]{2}):([0-9]{2})");
+            var match = pattern.Match(str);
 
             // When the text does not match, the program's times are left unchanged.
-            if (targetSpan.Success)
+            if (match.Success)
             {
-                string month = targetSpan.Groups[1].Value;
-                string day = targetSpan.Groups[2].Value;
-                string startHour = targetSpan.Groups[4].Value;
-                string startMinute = targetSpan.Groups[5].Value;
-                string endHour = targetSpan.Groups[6].Value;
-                string endMinute = targetSpan.Groups[7].Value;
+                string month = match.Groups[1].Value;
+                string day = match.Groups[2].Value;
+                string startHour = match.Groups[4].Value;
+                string startMinute = match.Groups[5].Value;
+                string endHour = match.Groups[6].Value;
+                string endMinute = match.Groups[7].Value;
                 int year;
 
                 year = DateTime.Now.Year;
