@@ -30,13 +30,13 @@ namespace ValviRel.Models
         {
             // The enum's order must match this list's order; adding a function means adding its
             // path at the same position.
-            var filePath = _getFunctionPathList()[(int)MainFunction];
+            var filePath = getFunctionPathList()[(int)MainFunction];
             Uri funcUri = new Uri(filePath, UriKind.Relative);
             // Relative resolution follows URI rules: without a trailing slash the last segment of
             // the base address is replaced.
             return new Uri(_baseUri, funcUri);
         }
-        private string[] _getFunctionPathList()
+        private string[] getFunctionPathList()
         {
             return new string[]{
                 "now",
